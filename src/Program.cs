@@ -18,8 +18,6 @@ namespace FocusUF
 
             int length = args.Length;
 
-            // Only the device name is upper-cased before the Contains test, so this argument has
-            // to be in upper case to match, e.g. "C920" rather than "c920".
             string current = args[0];
             string type = args[2]; // Focus , Exposure , WhiteBalance , Brightness , Contrast , Hue , Saturation , Sharpness , Gamma 
             string mode = args[1];// Set Get
@@ -30,7 +28,7 @@ namespace FocusUF
             DsDevice dsDevice = dSDevices[0];
             foreach (var x in dSDevices)
             {
-                if (x.Name.ToString().ToUpper().Contains(current))
+                if (x.Name.ToString().ToUpper().Contains(current.ToUpper()))
                 {
                     dsDevice = x;
                 }
