@@ -16,8 +16,6 @@ namespace FocusUF
         {
             DsDevice[] dSDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
 
-            int length = args.Length;
-
             string current = args[0];
             string type = args[2]; // Focus , Exposure , WhiteBalance , Brightness , Contrast , Hue , Saturation , Sharpness , Gamma 
             string mode = args[1];// Set Get
@@ -28,7 +26,7 @@ namespace FocusUF
             DsDevice dsDevice = dSDevices[0];
             foreach (var x in dSDevices)
             {
-                if (x.Name.ToString().ToUpper().Contains(current.ToUpper()))
+                if (x.Name.ToUpper().Contains(current.ToUpper()))
                 {
                     dsDevice = x;
                 }
@@ -36,7 +34,7 @@ namespace FocusUF
 
             if (dsDevice != null)
             {
-                if ((new FilterGraph() as IFilterGraph2) is IFilterGraph2 graph)
+                if (new FilterGraph() is IFilterGraph2 graph)
                 {
                     IBaseFilter baseFilter;
                     // The source filter created from the device moniker is what exposes the camera
