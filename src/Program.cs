@@ -16,7 +16,7 @@ namespace FocusUF
         {
             DsDevice[] dSDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
 
-            string current = args[0];
+            string deviceName = args[0];
             string type = args[2]; // Focus , Exposure , WhiteBalance , Brightness , Contrast , Hue , Saturation , Sharpness , Gamma 
             string mode = args[1];// Set Get
             int value = int.Parse(args[3]);
@@ -26,7 +26,7 @@ namespace FocusUF
             DsDevice dsDevice = dSDevices[0];
             foreach (var x in dSDevices)
             {
-                if (x.Name.ToUpper().Contains(current.ToUpper()))
+                if (x.Name.ToUpper().Contains(deviceName.ToUpper()))
                 {
                     dsDevice = x;
                 }
